@@ -1,0 +1,14 @@
+using Unity.Collections;
+using Unity.Netcode;
+using UnityEngine;
+
+namespace __GEN
+{
+    internal class NetworkVariableSerializationHelper
+    {
+        [RuntimeInitializeOnLoadMethod]
+        internal static void InitializeSerialization()
+        {
+        }
+    }
+}
