@@ -4,7 +4,6 @@ using System.Linq;
 using BepInEx.Bootstrap;
 using Dawn;
 using GameNetcodeStuff;
-using GlobeScrap;
 using GlobeScrap.Behaviours;
 using HarmonyLib;
 using Poltergeist.GhostInteractibles;
