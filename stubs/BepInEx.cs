@@ -9,7 +9,8 @@ namespace BepInEx
 {
     public class BaseUnityPlugin : MonoBehaviour
     {
-        protected Logging.ManualLogSource Logger => new(GetType().GetCustomAttribute<BepInPlugin>()?.Name ?? GetType().Name);
+        private Logging.ManualLogSource logger;
+        protected Logging.ManualLogSource Logger => logger ??= new(GetType().GetCustomAttribute<BepInPlugin>()?.Name ?? GetType().Name);
     }
 
     [AttributeUsage(AttributeTargets.Class)]
