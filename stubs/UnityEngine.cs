@@ -37,7 +37,7 @@ namespace UnityEngine
                 if (clone is MonoBehaviour behaviour) behaviour.ClearState();
                 copy.components.Add(clone);
             }
-            for (var i = 0; i < from.childCount; i++) Copy(from.GetChild(i).gameObject, copy.transform);
+            foreach (var child in from.children) Copy(child.gameObject, copy.transform);
             return copy;
         }
 
@@ -79,7 +79,7 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>() => Hierarchy().SelectMany(g => g.components.OfType<T>()).ToArray();
 
         private IEnumerable<GameObject> Hierarchy() =>
-            new[] { this }.Concat(Enumerable.Range(0, transform.childCount).SelectMany(i => transform.GetChild(i).gameObject.Hierarchy()));
+            new[] { this }.Concat(transform.children.SelectMany(child => child.gameObject.Hierarchy()));
     }
 
     public class Component : Object
@@ -153,7 +153,7 @@ namespace UnityEngine
 
     public class Transform : Component
     {
-        private readonly List<Transform> children = new();
+        internal readonly List<Transform> children = new();
         private Transform parentTransform;
 
         public Vector3 localPosition { get; set; }
