@@ -31,7 +31,7 @@ namespace Unity.Netcode
         public void Spawn(bool destroyWithScene = false) => IsSpawned = true;
     }
 
-    public enum SendTo { ClientsAndHost }
+    public enum SendTo { ClientsAndHost, Server }
 
     [AttributeUsage(AttributeTargets.Method)]
     public class RpcAttribute : Attribute

@@ -61,7 +61,7 @@ public class GlobeTests
     {
         var planet = new GameObject(name);
         planet.AddComponent<MeshFilter>().mesh = new Mesh { name = name, bounds = new Bounds(Vector3.one, Vector3.one * size) };
-        if (rendered) planet.AddComponent<MeshRenderer>().material = new Material { name = name };
+        if (rendered) planet.AddComponent<MeshRenderer>().materials = new[] { new Material { name = name }, new Material { name = name + " clouds" } };
         return planet;
     }
 
@@ -95,7 +95,7 @@ public class GlobeTests
 
     private static Transform[] Planets(Transform container) => Enumerable.Range(0, container.childCount).Select(container.GetChild).ToArray();
     private static string MeshOf(Transform planet) => planet.GetComponent<MeshFilter>().mesh.name;
-    private static float Fill(Transform planet) => planet.GetComponent<Renderer>().material.GetFloat("_FillAmount");
+    private static float Fill(Transform planet, int material = 0) => planet.GetComponent<Renderer>().materials[material].GetFloat("_FillAmount");
 
     [Fact]
     public void PluginLoadsItsBundlesAndPatchesChangeLevel()
@@ -220,6 +220,7 @@ public class GlobeTests
         Time.RunFrames(50, 0.1f);
         var (old, next) = (Planets(furniture.planetContainer)[0], Planets(furniture.planetContainer)[1]);
         Assert.Equal(0.5f, Fill(old), 3);
+        Assert.Equal(0.5f, Fill(old, 1), 3);
         Assert.Equal(0.5f, Fill(next), 3);
         Assert.Equal(1f, old.GetComponent<Renderer>().material.GetFloat("_Reverse"));
         Time.RunFrames(55, 0.1f);

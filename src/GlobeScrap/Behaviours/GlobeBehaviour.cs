@@ -41,7 +41,11 @@ namespace GlobeScrap.Behaviours
             StartCoroutine(WaitForID());
             if (!isSet && IsServer)
             {
-                SyncPlanetIDRpc();
+                SyncPlanetIDRpc(StartOfRound.Instance.currentLevelID);
+            }
+            else if (!IsServer)
+            {
+                RequestPlanetIDRpc();
             }
         }
 
@@ -60,15 +64,21 @@ namespace GlobeScrap.Behaviours
             }
         }
 
+        [Rpc(SendTo.Server)]
+        private void RequestPlanetIDRpc()
+        {
+            if (isSet) SyncPlanetIDRpc(planetID);
+        }
+
         [Rpc(SendTo.ClientsAndHost)]
-        private void SyncPlanetIDRpc()
+        private void SyncPlanetIDRpc(int id)
         {
             if (NetworkManager == null || !NetworkManager.IsListening)
             {
                 return;
             }
           
-            planetID = StartOfRound.Instance.currentLevelID;
+            planetID = id;
             isSet = true;
         }
 

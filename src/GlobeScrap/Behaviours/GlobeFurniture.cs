@@ -68,8 +68,8 @@ class GlobeFurniture : NetworkBehaviour
         while (t < 1f)
         {
             t += Time.deltaTime / transitionSpeed;
-            oldGlobe.material.SetFloat("_FillAmount", t);
-            newGlobe.material.SetFloat("_FillAmount", 1-t);
+            foreach (var material in oldGlobe.materials) material.SetFloat("_FillAmount", t);
+            foreach (var material in newGlobe.materials) material.SetFloat("_FillAmount", 1-t);
             yield return null;
         }
         ClearTransform(oldGlobe.transform);
