@@ -15,13 +15,13 @@ namespace GlobeScrap.Behaviours
         private float spinTime;
         private int planetID;
 
-        private static bool? _PoltergeistCompact;
-        private static bool PoltergeistCompact
+        private static bool? _PoltergeistCompat;
+        private static bool PoltergeistCompat
         {
             get
             {
-                _PoltergeistCompact ??= Chainloader.PluginInfos.ContainsKey("coderCleric.Poltergeist");
-                return _PoltergeistCompact.Value;
+                _PoltergeistCompat ??= Chainloader.PluginInfos.ContainsKey("coderCleric.Poltergeist");
+                return _PoltergeistCompat.Value;
             }
         }
 
@@ -30,7 +30,7 @@ namespace GlobeScrap.Behaviours
         {
             base.Start();
 
-            if(PoltergeistCompact)
+            if(PoltergeistCompat)
             {
                 if(NetworkManager.Singleton.IsHost || NetworkManager.Singleton.IsServer) 
                 {
