@@ -61,7 +61,6 @@ namespace UnityEngine
         }
 
         public Transform transform => (Transform)components[0];
-        public GameObject gameObject => this;
 
         public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
 

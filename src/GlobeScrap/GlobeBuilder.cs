@@ -287,8 +287,8 @@ namespace GlobeScrap
 
             if (original_mf != null && original_mr != null)
             {
-                CopyMeshFilter(original_mf, planetObject.gameObject);
-                CopyMeshRenderer(original_mr, planetObject.gameObject);
+                CopyMeshFilter(original_mf, planetObject);
+                CopyMeshRenderer(original_mr, planetObject);
 
                 Vector3 size = original_mf.mesh.bounds.size;
                 float scalingFactor = 2f / Mathf.Max(size.x, size.y, size.z);
